@@ -30,6 +30,38 @@ namespace Bentley.Plant.Core.ConfigManager
             return 0;
         }
 
+        /// <summary>
+        /// The value of name in cfgFile as written, or null when the file or the definition is
+        /// missing.
+        /// </summary>
+        public string GetConfigurationVariable(string cfgFile, string name)
+        {
+            if (!File.Exists(cfgFile))
+                return null;
+
+            foreach (string line in File.ReadAllLines(cfgFile))
+            {
+                if (Defines(line, name))
+                    return line.Substring(line.IndexOf('=') + 1).Trim();
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Removes the lines that define name from cfgFile; a missing file is left alone. 0 when done.
+        /// </summary>
+        public int RemoveConfigurationVariable(string cfgFile, string name)
+        {
+            if (File.Exists(cfgFile))
+            {
+                List<string>    lines   = new List<string>(File.ReadAllLines(cfgFile));
+
+                lines.RemoveAll(l => Defines(l, name));
+                File.WriteAllLines(cfgFile, lines);
+            }
+            return 0;
+        }
+
         private static bool Defines(string line, string name)
         {
             string  trimmed = line.Trim();

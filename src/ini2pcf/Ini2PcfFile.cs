@@ -31,15 +31,15 @@ namespace Bentley.OpenPlant.BridgeFormats.ini2pcf
             // Throws if the matching .xml is missing or invalid, so construction fails.
             this._upgradeXML = UpgradeXML.Load(xmlFilePath);
 
-            string  pathEnv     = Environment.GetEnvironmentVariable("path").ToLower();
+            string  pathEnv     = Environment.GetEnvironmentVariable("PATH").ToLower();
             string  pwPath      = ((PlantBaseUtilities)OPOMUtilities.Instance).GetProgramPath().ToLower();
 
             // Compared in lower case so the program folder is appended to PATH only once per
             // process.
             if (!pathEnv.Contains(pwPath))
             {
-                pathEnv += (";" + pwPath);
-                Environment.SetEnvironmentVariable("path", pathEnv);
+                pathEnv += (Path.PathSeparator + pwPath);
+                Environment.SetEnvironmentVariable("PATH", pathEnv);
             }
 
             try

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Collections.Generic;
 
 using Bentley.Plant.Core.Utilities;
@@ -15,10 +16,13 @@ namespace Bentley.OpenPlant.BridgeFormats.pcf
         private ConfigurationFileManager    _configManager;
 
         private string                      _orthographicsPath;
+        private List<string>                _cfgFiles;
 
         public PcfHandler(string pcf, List<string> cfgFiles)
         {
             this._configManager        = new ConfigurationFileManager();
+            this._orthographicsPath    = Path.GetDirectoryName(pcf) + Path.DirectorySeparatorChar;
+            this._cfgFiles             = cfgFiles;
 
             PlantBaseUtilities  plantBaseUtil   = (PlantBaseUtilities)OPOMUtilities.Instance;
             string              programPath     = plantBaseUtil.GetProgramPath();
@@ -30,11 +34,20 @@ namespace Bentley.OpenPlant.BridgeFormats.pcf
 
         public string GetMacro(string macroName)
         {
+            foreach (string cfgFile in this._cfgFiles)
+            {
+                string  value   = this._configManager.GetConfigurationVariable(string.Format("{0}{1}", _orthographicsPath, cfgFile), macroName);
+
+                if (value != null)
+                    return value;
+            }
             return "";
         }
 
         public int RemoveMacro(string macroName)
         {
+            foreach (string cfgFile in this._cfgFiles)
+                this._configManager.RemoveConfigurationVariable(string.Format("{0}{1}", _orthographicsPath, cfgFile), macroName);
             return 0;
         }
 
