@@ -39,9 +39,15 @@ namespace Bentley.OpenPlant.BridgeFormats.Tests
         }
 
         [Fact]
-        public void FromFile_ReadsMappedSectionsWithMacroValues()
+        public void FromFile_ReadsMappedSectionsWithMacroValues_AndAddsTheProgramFolderToPath()
         {
+            string  path    = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", "/Opt/Tools");
             IniFile ini     = OpenMapped();
+            string  newPath = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", path);
+
+            Assert.Equal("/Opt/Tools" + Path.PathSeparator + AppContext.BaseDirectory, newPath);
 
             Assert.IsType<Ini2PcfFile>(ini);
             Assert.Equal(new[] { "Paths", "Draw" }, ini.GetSectionNames());

@@ -38,6 +38,17 @@ namespace Bentley.OpenPlant.BridgeFormats.Tests
         }
 
         [Fact]
+        public void FromFile_KeepsValuesHoldingEquals_AndTheFirstOfARepeatedKeyOrSection()
+        {
+            string  path    = WriteIni("[Db]\nConn=Server=db;User=me\nConn=other\n[Db]\nPort=5432\n");
+
+            IniFile ini     = IniFile.FromFile(path);
+
+            Assert.Equal(new[] { "Db" }, ini.GetSectionNames());
+            Assert.Equal("Server=db;User=me", ini["Db"]["Conn"]);
+        }
+
+        [Fact]
         public void SettingAValue_WritesTheFile_ForExistingAndNewKeysAndSections()
         {
             string  path    = WriteIni("[Paths]\nRoot=/srv/x\n\n[Draw]\nScale=1:50\n");

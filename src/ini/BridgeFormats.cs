@@ -174,11 +174,11 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
                     string element = elements[i];
                     if (element != null && element.Length > 0)
                     {
-                        // A value that itself holds '=' is cut at the second '='; only tokens[1]
-                        // is kept as the value.
-                        string[] tokens = element.Split(new char[] { '=' });
+                        // Split at the first '=' only, so a value that itself holds '=' stays
+                        // whole; a repeated key keeps its first value, as the profile read does.
+                        string[] tokens = element.Split(new char[] { '=' }, 2);
                         if (tokens.Length > 1)
-                            _iniFileElements.Add(tokens[0], new IniFileElement(tokens[0], tokens[1], element, FilePath));
+                            _iniFileElements.TryAdd(tokens[0], new IniFileElement(tokens[0], tokens[1], element, FilePath));
                     }
                 }
             }
@@ -266,7 +266,7 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
         {
             IniFile iniFile = null;
 
-            string  directory           = Path.GetDirectoryName(filePath); 
+            string  directory           = Path.GetDirectoryName(Path.GetFullPath(filePath)); 
             string  fileNameNoExtension = Path.GetFileNameWithoutExtension(filePath);
             // Creates the folder up front so later profile writes have a place for the file.
             if (!Directory.Exists(directory))
@@ -308,7 +308,7 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
         {
             IniFile iniFile;
 
-            string  directory           = Path.GetDirectoryName(filePath); 
+            string  directory           = Path.GetDirectoryName(Path.GetFullPath(filePath)); 
             string  fileNameNoExtension = Path.GetFileNameWithoutExtension(filePath);
             if (!Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
@@ -338,7 +338,7 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
         {
             IniFile iniFile;
 
-            string  directory           = Path.GetDirectoryName(filePath); 
+            string  directory           = Path.GetDirectoryName(Path.GetFullPath(filePath)); 
             string  fileNameNoExtension = Path.GetFileNameWithoutExtension(filePath);
             if (!Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
@@ -382,7 +382,7 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
             {
                 string sectionName = sections[i];
                 if (sectionName != string.Empty)
-                    _iniSections.Add(sectionName, new IniFileSection(sectionName, FilePath));
+                    _iniSections.TryAdd(sectionName, new IniFileSection(sectionName, FilePath));
             }
 
             return _iniSections.Count;

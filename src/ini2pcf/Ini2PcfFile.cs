@@ -31,12 +31,12 @@ namespace Bentley.OpenPlant.BridgeFormats.ini2pcf
             // Throws if the matching .xml is missing or invalid, so construction fails.
             this._upgradeXML = UpgradeXML.Load(xmlFilePath);
 
-            string  pathEnv     = Environment.GetEnvironmentVariable("PATH").ToLower();
-            string  pwPath      = ((PlantBaseUtilities)OPOMUtilities.Instance).GetProgramPath().ToLower();
+            string  pathEnv     = Environment.GetEnvironmentVariable("PATH");
+            string  pwPath      = ((PlantBaseUtilities)OPOMUtilities.Instance).GetProgramPath();
 
             // Compared in lower case so the program folder is appended to PATH only once per
-            // process.
-            if (!pathEnv.Contains(pwPath))
+            // process; PATH and the folder keep their case.
+            if (!pathEnv.ToLower().Contains(pwPath.ToLower()))
             {
                 pathEnv += (Path.PathSeparator + pwPath);
                 Environment.SetEnvironmentVariable("PATH", pathEnv);

@@ -21,7 +21,7 @@ namespace Bentley.OpenPlant.BridgeFormats.pcf
         public PcfHandler(string pcf, List<string> cfgFiles)
         {
             this._configManager        = new ConfigurationFileManager();
-            this._orthographicsPath    = Path.GetDirectoryName(pcf) + Path.DirectorySeparatorChar;
+            this._orthographicsPath    = Path.GetDirectoryName(Path.GetFullPath(pcf)) + Path.DirectorySeparatorChar;
             this._cfgFiles             = cfgFiles;
 
             PlantBaseUtilities  plantBaseUtil   = (PlantBaseUtilities)OPOMUtilities.Instance;
