@@ -1,7 +1,6 @@
 // The library's example: opens FILE.ini, sets KEY of SECTION to VALUE when those are given, then
 // prints each section as [name] followed by its key=value lines.
 using System;
-using System.IO;
 using Bentley.OpenPlant.BridgeFormats.ini;
 
 namespace Example
@@ -10,7 +9,7 @@ namespace Example
     {
         static void Main(string[] args)
         {
-            IniFile ini = IniFile.FromFile(Path.GetFullPath(args[0]));
+            IniFile ini = IniFile.FromFile(args[0]);
 
             if (args.Length > 3)
                 ini[args[1]][args[2]] = args[3];
