@@ -106,9 +106,7 @@ namespace Bentley.OpenPlant.BridgeFormats.pcf
                 // so only mapped keys can be set.
                 if (this._iniFileElements[key] == null)
                 {
-                    byte    ret = ((this._iniFileElements[key] == null) ? (byte)0 : (byte)1);
-
-                    Debug.Assert(ret != 0, string.Format("Specified Section: {0}, Key:{1} not found in upgrade xml, add it", this._section.name, key));
+                    Debug.Assert(this._iniFileElements[key] != null, string.Format("Specified Section: {0}, Key:{1} not found in upgrade xml, add it", this._section.name, key));
                 }
 
                 PcfElement newElement = this._iniFileElements[key] as PcfElement;
