@@ -272,7 +272,6 @@ namespace Bentley.OpenPlant.BridgeFormats.ini
             if (!Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
-            iniFile = null;
             if (_iniFilesLoaded.TryGetValue(filePath, out iniFile))
             {
                 // found it in the loaded files list
